@@ -65,7 +65,7 @@ public class SphereSystem : SystemBase
                     // which will be on the surface of the sphere.
                     // Changing our velocity to accommodate this new position will give us a bounce.
 
-                    // Coefficients for qudratic root
+                    // Coefficients for quadratic root
                     var a = math.lengthsq(velocity);
                     // Solves |pos + t * velocity|^2 = 1 for t; while pos is inside, c is negative,
                     // so the square root's argument is not negative.
@@ -74,11 +74,11 @@ public class SphereSystem : SystemBase
                     var det = math.sqrt(b * b - 4f * a * c);
 
                     // The larger root is the forward crossing; a is zero only for zero velocity.
-                    var numerator = a > 0f ? (-b + det) / (2f * a) : 0f;
+                    var root = a > 0f ? (-b + det) / (2f * a) : 0f;
 
                     // The position along our velocity that takes us to the point
                     // on the surface.
-                    var intersection = pos + (velocity * numerator);
+                    var intersection = pos + (velocity * root);
 
                     // The normal is just the normalized version of our intersection,
                     // which isn't unity.
